@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ServiceModel;
 
 namespace Lanravel.CloudUploadLibrary.Cloud
@@ -33,6 +34,8 @@ namespace Lanravel.CloudUploadLibrary.Cloud
         File,  // file
 
         Clip,  // クリップファイル
+
+        FolderAutoShuffle,  // 自動振り分けフォルダ
     }
 
     [Flags] // フラグを立てて使用
@@ -106,5 +109,94 @@ namespace Lanravel.CloudUploadLibrary.Cloud
         // upload/download 
         Error_Upload_OverFileSize = -31,  // ファイルサイズをオーバ
         Error_Upload_OverRoomSize = -32,  // ルームサイズをオーバ
+    }
+
+    // ルーム
+    public class ApiRoom
+    {
+        public long RoomID { get; set; }
+        public string Name { get; set; }
+        public LicenseAppType AppLicense { get; set; }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+
+    // 書庫（エリア・書棚・ブック）
+    public class ApiBookArchive
+    {
+        public long ArchiveID { get; set; }
+        public long? ParentID { get; set; }  // 最上位は null
+        public string Name { get; set; }
+        public BookArchiveType Type { get; set; }
+        public BookAuthority Authority { get; set; }
+    }
+
+    // ブックの内容（フォルダ・ファイル）
+    public class ApiBookContent
+    {
+        public long ContentID { get; set; }
+        public long? ParentID { get; set; }  // 最上位は null
+        public string Name { get; set; }
+        public BookContentType Type { get; set; }
+    }
+
+    // ログインのパラメータ
+    public class ApiLoginParam
+    {
+        public string Account { get; set; }
+        public string Password { get; set; }
+        public bool Force { get; set; }
+    }
+
+    // ログインの結果
+    public class ApiLoginResult
+    {
+        public int Result { get; set; }  // 負の値は ReturnValue のエラー
+        public long PersonID { get; set; }
+        public string PersonName { get; set; }
+    }
+
+    // 一覧取得のパラメータ
+    public class ApiLoadParam
+    {
+        public long PersonID { get; set; }
+        public long RoomID { get; set; }
+        public long BookID { get; set; }
+    }
+
+    // 一覧取得の結果
+    public class ApiLoadResult<T>
+    {
+        public int Result { get; set; }  // 負の値は ReturnValue のエラー
+        public List<T> Items { get; set; }
+    }
+
+    // アップロードのパラメータ
+    public class ApiUploadBookData
+    {
+        public long PersonID { get; set; }
+        public long RoomID { get; set; }
+        public long BookID { get; set; }
+        public long FolderID { get; set; }
+        public long FileID { get; set; }
+        public long FileUpdDate { get; set; }
+        public string FileName { get; set; }
+        public long FileSize { get; set; }
+        public long PreviewSize { get; set; }
+        public long DataIndex { get; set; }
+        public byte[] DataBlock { get; set; }
+        public byte[] PreviewData { get; set; }
+    }
+
+    // アップロードの結果
+    public class ApiUploadResult
+    {
+        public int Result { get; set; }  // 負の値は ReturnValue のエラー
+        public long FileID { get; set; }
+        public long FileUpdDate { get; set; }
+        public int DataSize { get; set; }  // 受け取ったデータのサイズ
     }
 }
