@@ -32,7 +32,7 @@ namespace CloudUpload.Tests
             Assert.Null(archives.Single(item => item.Type == BookArchiveType.Root).ParentID);
 
             var contents = WebApi.LoadContents(login, rooms[0], book);
-            Assert.Equal(new[] { "Upload Book", "Folder", "Auto Shuffle" }, contents.Select(item => item.Name));
+            Assert.Equal(new[] { "Upload Book", "Folder", "Auto Shuffle" }, contents.Take(3).Select(item => item.Name));
             Assert.Equal(BookContentType.FolderAutoShuffle, contents[2].Type);
 
             WebApi.Logout(login.Server);

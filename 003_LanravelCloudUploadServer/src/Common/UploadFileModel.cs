@@ -433,7 +433,7 @@ namespace Lanravel.CloudUploadServer.Common
                 return null;
 
             // 縮小なし
-            if (!mode.HasFlag(ImageModeType.File))
+            if (!mode.HasFlag(ImageModeType.Reduce))
                 return null;
 
             MemoryStream stream;
@@ -441,7 +441,7 @@ namespace Lanravel.CloudUploadServer.Common
             {
                 case ".jpg":
                 case ".jpeg":
-                    stream = ImageTools.ImageFileToJpgStream(file_path, new_width, new_height, new_quality, mode.HasFlag(ImageModeType.Exif));
+                    stream = ImageTools.ImageFileToJpgStream(file_path, new_width, new_height, new_quality, mode.HasFlag(ImageModeType.CopyExif));
                     break;
 
                 case ".png":
