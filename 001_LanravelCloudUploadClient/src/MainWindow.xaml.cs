@@ -183,7 +183,7 @@ namespace Lanravel.CloudUploadClient {
 			}
 
 			// ブックドライブ利用可能か
-			if (!select_room.AppLicense.HasFlag(LicenseAppType.Book)) {
+			if (!select_room.AppLicense.HasFlag(LicenseAppType.BookDrive)) {
 				MessageBox.Show(Properties.Resources.ERROR_License_BookDrive, Properties.Resources.TITLE_Upload, MessageBoxButton.OK, MessageBoxImage.Warning);
 				return;
 			}
@@ -191,7 +191,7 @@ namespace Lanravel.CloudUploadClient {
 			// 図書が選択されているか
 			var select_archive_data = ArchivesTreeView.SelectedItem as BookArchive;
 			var select_archive = select_archive_data == null ? null : select_archive_data.Model;
-			if (select_archive == null || select_archive.Type != BookArchiveType.UploadArchive) {
+			if (select_archive == null || select_archive.Type != BookArchiveType.Book) {
 				MessageBox.Show(Properties.Resources.ERROR_Upload_NoBook, Properties.Resources.TITLE_Upload, MessageBoxButton.OK, MessageBoxImage.Warning);
 				return;
 			}
@@ -367,7 +367,7 @@ namespace Lanravel.CloudUploadClient {
 				return false;
 			if (room == null)
 				return false;
-			if (book == null || book.Type != BookArchiveType.UploadArchive)
+			if (book == null || book.Type != BookArchiveType.Book)
 				return false;
 			if (folder == null || (folder.Type != BookContentType.Folder && folder.Type != BookContentType.FolderAutoShuffle))
 				return false;
