@@ -128,8 +128,8 @@ namespace Lanravel.CloudUploadServer
         {
             var model = sender as UploadFileModel;
 
-            // アップロードして削除
-            if (model.Setting.IsUploadAndDelete)
+            // アップロードして削除（アップロードできたものだけ）
+            if (model.Setting.IsUploadAndDelete && model.State == UploadState.Succcess)
             {
                 if (File.Exists(model.File.FullPath))
                     File.Delete(model.File.FullPath);
