@@ -73,11 +73,10 @@ namespace Lanravel.CloudUploadServer.Utility.Apps
 
                 AcroDoc.Open(pdf_file_path);
 
+                // JSObject は IDisposable ではないので COM オブジェクトとして解放する
                 dynamic JSObject = AcroDoc.GetJSObject();
-                using (JSObject)
-                {
-                    JSObject.SaveAs(png_file_path, "com.adobe.acrobat.png");
-                }
+                JSObject.SaveAs(png_file_path, "com.adobe.acrobat.png");
+                Marshal.ReleaseComObject(JSObject);
 
                 AcroDoc.Close();
             }
