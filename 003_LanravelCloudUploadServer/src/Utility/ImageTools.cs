@@ -65,6 +65,11 @@ namespace Lanravel.CloudUploadServer.Utility
 
             MemoryStream result = new MemoryStream();
             dst_bitmap.Save(result, GetEncoder(System.Drawing.Imaging.ImageFormat.Jpeg), enc_parameters);
+
+            // ファイルのロックを解除する
+            if (!ReferenceEquals(dst_bitmap, src_bitmap)) dst_bitmap.Dispose();
+            src_bitmap.Dispose();
+
             return result;
         }
 
