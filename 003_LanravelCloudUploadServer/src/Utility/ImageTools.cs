@@ -45,7 +45,13 @@ namespace Lanravel.CloudUploadServer.Utility
             {
                 return null;
             }
-            if (copy_exif == false) Rotate(src_bitmap, JpgFile.GetExifOrientation(src_bitmap));
+            if (copy_exif == false)
+            {
+                Rotate(src_bitmap, JpgFile.GetExifOrientation(src_bitmap));
+
+                // 画素を回転させたので Orientation は外す（ビューアで再び回転させない）
+                if (src_bitmap.PropertyIdList.Contains(JpgFile.EXIF_TAG_ORIENTATION)) src_bitmap.RemovePropertyItem(JpgFile.EXIF_TAG_ORIENTATION);
+            }
 
             Bitmap dst_bitmap;
             if ((src_bitmap.Width > new_width) || (src_bitmap.Height > new_height))

@@ -21,7 +21,7 @@ namespace Lanravel.CloudUploadServer.Utility.Files
             BYTE = 1, ASCII = 2, SHORT = 3, LONG = 4, RATIONAL = 5, UNDEFINED = 7, SLONG = 9, SRATIONAL = 10
         }
 
-        private const int EXIF_TAG_ORIENTATION = 274;   // Exif Tag ID for Orientation
+        public const int EXIF_TAG_ORIENTATION = 274;   // Exif Tag ID for Orientation
 
         public static void CopyExif(Bitmap source, Bitmap destination)
         {
