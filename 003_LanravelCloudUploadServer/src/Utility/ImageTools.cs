@@ -121,12 +121,13 @@ namespace Lanravel.CloudUploadServer.Utility
         {
             if (!File.Exists(file_path) || (new_width <= 0) || (new_height <= 0)) return null;
 
-            DocumentPage page = XpsFile.GetTopPage(file_path);
+            XpsDocument xps_document;
+            DocumentPage page = XpsFile.GetTopPage(file_path, out xps_document);
             if (page == null) return null;
 
-            // RenderTargetBitmap オブジェクトを作成し、ページをレンダリングする
+            // RenderTargetBitmap オブジェクトを作成し、ページをレンダリングしてから文書を閉じる
             RenderTargetBitmap render_target_bitmap = new RenderTargetBitmap((int)page.Size.Width, (int)page.Size.Height, 96.0, 96.0, PixelFormats.Pbgra32);
-            render_target_bitmap.Render(page.Visual);
+            using (xps_document) render_target_bitmap.Render(page.Visual);
 
             BitmapSource source_bitmap;
 

@@ -9,23 +9,23 @@ namespace Lanravel.CloudUploadServer.Utility.Files
 {
     public static class XpsFile
     {
-        public static DocumentPage GetTopPage(string file_path)
+        // ページのリソースは文書から読むので、ページを返したときは描画を終えてから呼び出し元が文書を閉じる
+        public static DocumentPage GetTopPage(string file_path, out XpsDocument xps_document)
         {
             DocumentPage result = null;
+            xps_document = null;
             try
             {
-                using (XpsDocument xps_document = new XpsDocument(file_path, FileAccess.Read))
+                xps_document = new XpsDocument(file_path, FileAccess.Read);
+                FixedDocumentSequence fixed_document_sequence = xps_document.GetFixedDocumentSequence();
+                if ((fixed_document_sequence != null) && (fixed_document_sequence.DocumentPaginator.PageCount > 0))
                 {
-                    FixedDocumentSequence fixed_document_sequence = xps_document.GetFixedDocumentSequence();
-                    if ((fixed_document_sequence != null) && (fixed_document_sequence.DocumentPaginator.PageCount > 0))
-                    {
-                        result = fixed_document_sequence.DocumentPaginator.GetPage(0);
-                    }
-                    xps_document.Close();
+                    result = fixed_document_sequence.DocumentPaginator.GetPage(0);
                 }
             }
             catch (System.IO.FileFormatException) { }
 
+            if ((result == null) && (xps_document != null)) xps_document.Close();
             return result;
         }
     }
