@@ -17,6 +17,7 @@ namespace Lanravel.CloudUploadServer.Utility.Apps
 
         const bool PRINTOUT_BACKGROUND = false;     // バックグラウンド印刷
         const bool PRINTOUT_APPEND = false;         // ファイルへ追加印刷
+        const bool PRINTOUT_PRINT_TO_FILE = true;   // ファイルへ印刷
         enum PrintOutRange // 印刷範囲
         {
             AllDocument = 1, CurrentPage, FromTo, RangeOfPages, Selection
@@ -143,7 +144,7 @@ namespace Lanravel.CloudUploadServer.Utility.Apps
                 object oMissing4 = Type.Missing;
                 object oMissing5 = Type.Missing;
                 object oMissing6 = Type.Missing;
-                object oMissing7 = Type.Missing;
+                object oPrintToFile1 = PRINTOUT_PRINT_TO_FILE;  // ファイルへ印刷（出力先は oRange1）
                 object oMissing8 = Type.Missing;
                 object oMissing9 = Type.Missing;
                 object oMissing10 = Type.Missing;
@@ -153,7 +154,7 @@ namespace Lanravel.CloudUploadServer.Utility.Apps
                 object oMissing14 = Type.Missing;
                 WordDocument.PrintOut(ref oBackground1, ref oAppend1, ref oFrom1, ref oRange1,
                     ref oMissing1, ref oMissing2, ref oMissing3, ref oMissing4, ref oMissing5,
-                    ref oMissing6, ref oMissing7, ref oMissing8, ref oMissing9, ref oMissing10,
+                    ref oMissing6, ref oPrintToFile1, ref oMissing8, ref oMissing9, ref oMissing10,
                     ref oMissing11, ref oMissing12, ref oMissing13, ref oMissing14);
 
                 object oMissingOnlySaveChange = CloseSaveChanges.DoNotSave;
