@@ -13,10 +13,15 @@ namespace CloudUpload.Tests
         readonly string AccessCode = Guid.NewGuid().ToString("N");
         readonly string Folder = Path.Combine(Path.GetTempPath(), "WazaTests" + Guid.NewGuid().ToString("N"));
 
+        // where SettingManage keeps the access code's file
+        string SettingPath
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Lanravel", "CloudUploadClient", "Setting" + AccessCode + ".json"); }
+        }
+
         public void Dispose()
         {
-            // where SettingManage keeps the access code's file
-            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Lanravel", "CloudUploadClient", "Setting" + AccessCode + ".json"));
+            File.Delete(SettingPath);
             if (Directory.Exists(Folder))
                 Directory.Delete(Folder, true);
         }
@@ -33,6 +38,7 @@ namespace CloudUpload.Tests
             setting.SetRoom(new ApiRoom() { RoomID = 1 });
             setting.SetArchive(new ApiBookArchive() { ArchiveID = 4 });
             setting.SetContent(new ApiBookContent() { ContentID = 103 });
+            Assert.DoesNotContain("\"password\"", File.ReadAllText(SettingPath));
 
             var loaded = SettingManage.Load(AccessCode);
             Assert.Equal("http://localhost:5080/", loaded.Server.Address);

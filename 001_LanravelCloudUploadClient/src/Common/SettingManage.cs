@@ -4,6 +4,8 @@ using Lanravel.CloudUploadLibrary.Utility;
 using System;
 using System.IO;
 using System.Runtime.Serialization;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace Lanravel.CloudUploadClient.Common {
 	// 前回のログインと選択（アクセスコードごとに保存）
@@ -11,12 +13,18 @@ namespace Lanravel.CloudUploadClient.Common {
 	public class SettingManage {
 		[DataMember] public UploadServer Server { get; private set; }
 		[DataMember] public string Account { get; private set; }
-		[DataMember] public string Password { get; private set; }
+		public string Password { get; private set; }
 		[DataMember] public long RoomID { get; private set; }
 		[DataMember] public long ArchiveID { get; private set; }
 		[DataMember] public long ContentID { get; private set; }
 
 		private string FilePath;
+
+		// パスワードはユーザーごとに暗号化して保存する
+		[DataMember] private string ProtectedPassword {
+			get { return Password == null ? null : Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(Password), null, DataProtectionScope.CurrentUser)); }
+			set { Password = value == null ? null : Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(value), null, DataProtectionScope.CurrentUser)); }
+		}
 
 		public static SettingManage Load(string access_code)
 		{
