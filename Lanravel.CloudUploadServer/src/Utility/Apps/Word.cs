@@ -132,19 +132,19 @@ namespace Lanravel.CloudUploadServer.Utility.Apps
                     ref missing11, ref missing12, ref missing13, ref missing14, ref missing15);
                 WordApp.Visible = false;
 
-                object oBackground1 = PRINTOUT_BACKGROUND;  // バックグラウンド印刷
-                object oAppend1 = PRINTOUT_APPEND;          // ファイルへ追加印刷
+                object oBackground = PRINTOUT_BACKGROUND;  // バックグラウンド印刷
+                object oAppend = PRINTOUT_APPEND;          // ファイルへ追加印刷
 
                 // 印刷範囲
-                object oFrom1 = (int)PrintOutRange.CurrentPage;
-                object oRange1 = print_file_path;
+                object oRange = (int)PrintOutRange.CurrentPage;
+                object oOutputFileName = print_file_path;
                 object oMissing1 = Type.Missing;
                 object oMissing2 = Type.Missing;
                 object oMissing3 = Type.Missing;
                 object oMissing4 = Type.Missing;
                 object oMissing5 = Type.Missing;
                 object oMissing6 = Type.Missing;
-                object oPrintToFile1 = PRINTOUT_PRINT_TO_FILE;  // ファイルへ印刷（出力先は oRange1）
+                object oPrintToFile = PRINTOUT_PRINT_TO_FILE;  // ファイルへ印刷（出力先は oOutputFileName）
                 object oMissing8 = Type.Missing;
                 object oMissing9 = Type.Missing;
                 object oMissing10 = Type.Missing;
@@ -152,15 +152,15 @@ namespace Lanravel.CloudUploadServer.Utility.Apps
                 object oMissing12 = Type.Missing;
                 object oMissing13 = Type.Missing;
                 object oMissing14 = Type.Missing;
-                WordDocument.PrintOut(ref oBackground1, ref oAppend1, ref oFrom1, ref oRange1,
+                WordDocument.PrintOut(ref oBackground, ref oAppend, ref oRange, ref oOutputFileName,
                     ref oMissing1, ref oMissing2, ref oMissing3, ref oMissing4, ref oMissing5,
-                    ref oMissing6, ref oPrintToFile1, ref oMissing8, ref oMissing9, ref oMissing10,
+                    ref oMissing6, ref oPrintToFile, ref oMissing8, ref oMissing9, ref oMissing10,
                     ref oMissing11, ref oMissing12, ref oMissing13, ref oMissing14);
 
-                object oMissingOnlySaveChange = CloseSaveChanges.DoNotSave;
+                object oSaveChanges = CloseSaveChanges.DoNotSave;
                 object oMissing16 = Type.Missing;
                 object oMissing17 = Type.Missing;
-                WordDocument.Close(ref oMissingOnlySaveChange, ref oMissing16, ref oMissing17);
+                WordDocument.Close(ref oSaveChanges, ref oMissing16, ref oMissing17);
             }
             catch (System.Exception exception)
             {
