@@ -39,7 +39,7 @@ namespace Lanravel.CloudUploadServer.Utility.Apps
                 Type type = Type.GetTypeFromCLSID(new Guid("85DE1C45-2C66-101B-B02E-04021C009402"));
                 AcroApp = (Acrobat.AcroApp)Activator.CreateInstance(type);
             }
-            catch (System.Exception exception)
+            catch (System.Exception)
             {
                 DestroyApplication();
                 return false;
@@ -80,7 +80,7 @@ namespace Lanravel.CloudUploadServer.Utility.Apps
 
                 AcroDoc.Close();
             }
-            catch (System.Exception exception)
+            catch (System.Exception)
             {
                 return false;
             }

@@ -57,7 +57,7 @@ namespace Lanravel.CloudUploadServer.Utility.Apps
                 ExcelApp.Visible = false;
                 ExcelApp.DisplayAlerts = false;
             }
-            catch (System.Exception exception)
+            catch (System.Exception)
             {
                 DestroyApplication();
                 return false;
@@ -99,7 +99,7 @@ namespace Lanravel.CloudUploadServer.Utility.Apps
 
                 ExcelBook.Close(CLOSE_SAVE_CHANGES, Type.Missing, Type.Missing);
             }
-            catch (System.Exception exception)
+            catch (System.Exception)
             {
                 return false;
             }

@@ -65,7 +65,7 @@ namespace Lanravel.CloudUploadServer.Utility.Apps
 
                 DefaultPrinter = WordApp.ActivePrinter;
             }
-            catch (System.Exception exception)
+            catch (System.Exception)
             {
                 DestroyApplication();
                 return false;
@@ -162,7 +162,7 @@ namespace Lanravel.CloudUploadServer.Utility.Apps
                 object oMissing17 = Type.Missing;
                 WordDocument.Close(ref oSaveChanges, ref oMissing16, ref oMissing17);
             }
-            catch (System.Exception exception)
+            catch (System.Exception)
             {
                 return false;
             }
