@@ -102,11 +102,11 @@ namespace Lanravel.CloudUploadServer.Common
 
 
         /// <summary>
-        /// キャンセルの展開
+        /// キャンセル
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void CancelExpandButton_Click(object sender, RoutedEventArgs e)
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             Model.Cancel();
             ShowModel();
@@ -183,7 +183,7 @@ namespace Lanravel.CloudUploadServer.Common
             StateTextBlock.Text = Model.StateText;
             MessageTextBlock.Text = Model.ErrorMessage;
             MessageTextBlock.Visibility = MessageTextBlock.Text == "" ? Visibility.Collapsed : Visibility.Visible;
-            CancelExpandButton.IsEnabled = Model.CanCancel();
+            CancelButton.IsEnabled = Model.CanCancel();
         }
 
 
