@@ -56,7 +56,7 @@ namespace Lanravel.CloudUploadServer.Utility
             Bitmap dst_bitmap;
             if ((src_bitmap.Width > new_width) || (src_bitmap.Height > new_height))
             {
-                double zoom = Math.Min((double)new_width / (double)src_bitmap.Width, (double)new_height / (double)src_bitmap.Height);
+                double zoom = Math.Min((double)new_width / src_bitmap.Width, (double)new_height / src_bitmap.Height);
                 dst_bitmap = new Bitmap(src_bitmap, (int)(src_bitmap.Width * zoom), (int)(src_bitmap.Height * zoom));
             }
             else
@@ -96,7 +96,7 @@ namespace Lanravel.CloudUploadServer.Utility
             Bitmap dst_bitmap;
             if ((src_bitmap.Width > new_width) || (src_bitmap.Height > new_height))
             {
-                double zoom = Math.Min((double)new_width / (double)src_bitmap.Width, (double)new_height / (double)src_bitmap.Height);
+                double zoom = Math.Min((double)new_width / src_bitmap.Width, (double)new_height / src_bitmap.Height);
                 dst_bitmap = new Bitmap(src_bitmap, (int)(src_bitmap.Width * zoom), (int)(src_bitmap.Height * zoom));
             }
             else
