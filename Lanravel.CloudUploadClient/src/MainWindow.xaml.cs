@@ -346,8 +346,8 @@ namespace Lanravel.CloudUploadClient {
 				if (top != null)
 					top.Name = book.Name;
 
-				var list = new BookContent(top, models, select_content_id);
-				ContentsTreeView.ItemsSource = new List<BookContent> { list };
+				var data = new BookContent(top, models, select_content_id);
+				ContentsTreeView.ItemsSource = new List<BookContent> { data };
 			}
 			Mouse.OverrideCursor = null;
 		}
