@@ -18,7 +18,7 @@ namespace Lanravel.CloudUploadServer
     public partial class MainWindow : Window
     {
         /// <summary>
-        /// クライアントから受け取るリモートオブジェクト
+        /// クライアントに公開するリモートオブジェクト
         /// </summary>
         RemoteObject Remote;
 
